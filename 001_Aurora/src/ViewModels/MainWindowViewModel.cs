@@ -1,0 +1,8 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace Aurora.ViewModels;
+
+public class MainWindowViewModel : ViewModelBase
+{
+
+}

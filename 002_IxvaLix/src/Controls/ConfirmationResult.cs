@@ -1,0 +1,10 @@
+/*
+ * Holds the two outcomes of a confirmation dialog; Confirmed is the default value.
+ */
+namespace IxvaLix.Controls;
+
+public enum ConfirmationResult
+{
+    Confirmed,
+    Canceled,
+}

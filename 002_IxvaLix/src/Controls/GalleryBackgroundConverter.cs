@@ -1,0 +1,25 @@
+using Avalonia.Data.Converters;
+using Avalonia.Media;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace IxvaLix.Controls;
+
+public sealed class GalleryBackgroundConverter : IMultiValueConverter
+{
+    public static GalleryBackgroundConverter Instance { get; } = new GalleryBackgroundConverter();
+
+    public object Convert(IList<object> values, Type targetType, object? parameter, CultureInfo culture)
+    {
+        var smallBg = values.Count > 0 ? values[0] as IBrush : null;
+        var isSelected = values.Count > 1 && values[1] is bool b && b;
+        var listSelected = values.Count > 2 ? values[2] as IBrush : null;
+        var smallSelected = values.Count > 3 ? values[3] as IBrush : null;
+
+        if (isSelected && smallSelected is not null)
+            return smallSelected;
+
+        return smallBg ?? listSelected ?? Brushes.White;
+    }
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace IxvaLix.Controls;
+
+public partial class NumberKeyboardControl : UserControl
+{
+    public NumberKeyboardControl()
+    {
+        InitializeComponent();
+    }
+}

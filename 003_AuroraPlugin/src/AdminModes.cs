@@ -1,0 +1,9 @@
+namespace AuroraPlugin
+{
+  public enum AdminModes
+  {
+    User = 0,
+    Tech = 1,
+    Both = 2
+  }
+}
