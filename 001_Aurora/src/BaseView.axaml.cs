@@ -34,8 +34,8 @@ public partial class BaseView : UserControl
     /// <summary>
     /// Raises the <see cref="Complete"/> event.
     /// </summary>
-    protected virtual void OnComplete(PageResult result, object? data)
-        => Complete?.Invoke(this, new PageCompletedEventArgs(result, data));
+    protected virtual void OnComplete(PageResult pageResult, object? result = null)
+        => Complete?.Invoke(this, new PageCompletedEventArgs(pageResult, result));
 
     public virtual void OnActivated() { }
 }

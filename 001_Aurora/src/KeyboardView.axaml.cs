@@ -5,7 +5,6 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 
 using IxvaLix.Controls;
-using IxvaLix.Presets;
 
 
 namespace Aurora;

@@ -250,7 +250,7 @@ public partial class PickListView : BaseView
                 }
                 break;
             }
-            case KeyboardSpecialKeys.Escape:
+            case KeyboardSpecialKeys.CLEAR:
                 Entry = string.Empty;
                 break;
             case KeyboardSpecialKeys.Back:

@@ -4,6 +4,10 @@ namespace AuroraPlugin
   {
     User = 0,
     Tech = 1,
-    Both = 2
+    Both = 2,
+    Standalone = Both,
+    Configuration = Both,
+    Execute = Both,
+    OnScreen = Both
   }
 }

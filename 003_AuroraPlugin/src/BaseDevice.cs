@@ -17,7 +17,7 @@ namespace AuroraPlugin
   public abstract class BaseDevice : IDevice
   {
     private readonly Encoding _encoding = Encoding.UTF8;
-    protected TcpPort _client;
+    protected TcpClient _client;
     protected TcpServer _server;
     private SerialPort? _serialPort;
     private CancellationTokenSource? _serialCts;
@@ -37,7 +37,7 @@ namespace AuroraPlugin
       Host = host ?? throw new ArgumentNullException(nameof(host));
       HasAdvancedConfiguration = false;
 
-      _client = new TcpPort();
+      _client = new TcpClient();
       _server = new TcpServer();
 
       _client.DataReceived += OnTcpDataReceived;

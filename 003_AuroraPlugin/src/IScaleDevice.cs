@@ -8,7 +8,11 @@ namespace AuroraPlugin
         Over,
         Under,
         OutOfRange,
-        Invalid
+        Invalid,
+        OK = Valid,
+        Overload = Over,
+        Underload = Under,
+        Error = Invalid
     }
     public interface IScaleDevice : IDevice
     {

@@ -91,8 +91,8 @@ public sealed class ScaleConfigSettingsViewModel : INotifyPropertyChanged
         }
     }
     public IReadOnlyList<ConnectionMode> ConnectionModes { get; }
-    public bool IsTcpClient => ConnectionMode == ConnectionMode.TcpClient;
-    public bool IsCom => ConnectionMode == ConnectionMode.Com;
+    public bool IsTcpClient => ConnectionMode == ConnectionMode.TCP;
+    public bool IsCom => ConnectionMode == ConnectionMode.COM;
 
     private string _hostNameOrAddress;
     public string HostNameOrAddress
@@ -156,7 +156,7 @@ public sealed class ScaleConfigSettingsViewModel : INotifyPropertyChanged
 
     public string UpstreamHint => ConnectionMode switch
     {
-        ConnectionMode.TcpClient => "TCP Client: Host/IP + Port are used.",
+        ConnectionMode.TCP => "TCP Client: Host/IP + Port are used.",
         _ => "COM: Port Name + serial settings are used."
     };
 

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 
 namespace IxvaLix.Communications
 {
-    public interface ITcpServer
+    public interface ITcpServer : IAsyncDisposable
     {
         bool IsRunning { get; }
         IReadOnlyCollection<ITcpServerClient> Clients { get; }

@@ -7,4 +7,6 @@ public enum ConfirmationResult
 {
     Confirmed,
     Canceled,
+    OK = Confirmed,
+    Cancel = Canceled,
 }

@@ -6,5 +6,6 @@ namespace IxvaLix.Controls;
 public enum DynamicGalleryMode
 {
     Gallery,
-    PickList
+    PickList,
+    Auto
 }

@@ -10,6 +10,13 @@ public enum KeyboardType
     QwertyLower,
     QwertySympols,
     Numeric,
+    Upper = QwertyUpper,
+    Default = QwertyUpper,
+    Normal = QwertyUpper,
+    Lower = QwertyLower,
+    Symbol = QwertySympols,
+    Number = Numeric,
+    Numbers = Numeric,
 }
 
 public enum KeyboardSpecialKeys
@@ -30,5 +37,12 @@ public enum KeyboardSpecialKeys
     F9,
     F10,
     F11,
-    F12
+    F12,
+    None = NONE,
+    Clear = CLEAR,
+    Back = BACKSPACE,
+    Enter = ENTER,
+    Cancel = ESCAPE,
+    Layout = F1,
+    Symbol = F2
 }

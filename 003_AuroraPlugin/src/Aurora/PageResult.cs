@@ -5,7 +5,12 @@ namespace Aurora
   public enum PageResult
   {
     Complete = 0,
-    Canceled = 1
+    Canceled = 1,
+    Button1 = 2,
+    Ok = Complete,
+    OK = Complete,
+    Accept = Complete,
+    Cancel = Canceled
   }
 
   public class PageCompletedEventArgs : EventArgs
