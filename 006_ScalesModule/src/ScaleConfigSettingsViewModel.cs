@@ -13,6 +13,24 @@ public sealed class ScaleConfigSettingsViewModel : INotifyPropertyChanged
     private readonly List<IDevice> _scaleModels;
     private IDevice _selectedScaleModel;
     private bool _modelChanged;
+
+    public ScaleConfigSettingsViewModel(IHostInterface host, IDevice device, DeviceDefinition definition)
+    {
+        _host = host;
+        _device = device;
+        _definition = definition;
+        _scaleModels = host.PluginManager.AvailableDevices
+            .Where(d => string.Equals(d.Category, "Scale", StringComparison.OrdinalIgnoreCase))
+            .ToList();
+        _selectedScaleModel = _scaleModels.FirstOrDefault(d => d.Id == definition.TypeId);
+        _deviceName = device.Name;
+        _definitionDescription = definition.Description;
+        ConnectionModes = Enum.GetValues<ConnectionMode>();
+        BaudRates = [1200, 2400, 4800, 9600, 19200, 38400, 57600, 115200];
+        DataBitsOptions = [7, 8];
+        ParityOptions = Enum.GetValues<Parity>();
+        PullFromDevice();
+    }
     
     public IDevice Device => _device;
     public bool HasAdvancedConfiguration => _device.HasAdvancedConfiguration;
