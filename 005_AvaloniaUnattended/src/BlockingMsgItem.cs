@@ -38,6 +38,7 @@ public class BlockingMsgItem : IAdminItem
                 if (result.Data is string)
                 {
                     _localSettings.BlockingMessage = result.Data as string;
+                    host.PluginManager.SelectedController.SaveSettings();
                 }
             }
         }

@@ -101,7 +101,8 @@ namespace AvaloniaUnattended
                 Host = vm.Host ?? "localhost",
                 Port = vm.Port,
                 StationName = vm.StationName ?? "Default",
-                DynamicThreshold = vm.DynamicThreshold
+                DynamicThreshold = vm.DynamicThreshold,
+                BlockingMessage = controller.LocalSettings.BlockingMessage
             };
             Host.PluginManager.SelectedController?.SaveSettings();
         }
