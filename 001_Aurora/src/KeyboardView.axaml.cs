@@ -34,7 +34,7 @@ public partial class KeyboardView : BaseView
     }
 
     public static readonly StyledProperty<string> EntryProperty =
-    Avalonia.AvaloniaProperty.Register<PickListView, string>(nameof(Entry), "");
+    Avalonia.AvaloniaProperty.Register<KeyboardView, string>(nameof(Entry), "");
 
     public string Entry
     {

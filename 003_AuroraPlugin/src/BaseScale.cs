@@ -61,7 +61,8 @@ namespace AuroraPlugin
     {
       lock (_frameLock)
       {
-        _frame += data;
+        // An LF that follows a CR may arrive as the start of the next chunk.
+        _frame = (_frame + data).TrimStart('\n');
         ExtractFrames();
       }
     }

@@ -1,6 +1,7 @@
 using AuroraPlugin;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace ScalesModule
 {
@@ -25,10 +26,10 @@ namespace ScalesModule
                 Units = "lb";
 
                 // 1. Weight: Indices 2-10 (9 chars)
-                decimal weight = decimal.Parse(data.Substring(2, 9).Trim());
+                decimal weight = decimal.Parse(data.Substring(2, 9).Trim(), CultureInfo.InvariantCulture);
                 
                 // 2. Tare: Indices 13-20 (8 chars)
-                decimal tare = decimal.Parse(data.Substring(13, 8).Trim());
+                decimal tare = decimal.Parse(data.Substring(13, 8).Trim(), CultureInfo.InvariantCulture);
 
                 // Calculate Gross
                 // Extended mode sends Net as primary weight (Index 2). 

@@ -1,6 +1,7 @@
 using AuroraPlugin;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace ScalesModule
 {
@@ -41,6 +42,12 @@ namespace ScalesModule
                 // Valid Motion: Space (Stable), Z (Zero/Stable), M (Motion), U (Under), O (Over)
                 if (motionChar != ' ' && motionChar != 'Z' && motionChar != 'M' && motionChar != 'U' && motionChar != 'O') return;
 
+                // Parse Weight first, so a frame that fails it changes nothing
+                string cleanWeight = weightStr.Trim();
+                decimal parsedWeight = decimal.Parse(cleanWeight, CultureInfo.InvariantCulture);
+                
+                if (signChar == '-') parsedWeight = -parsedWeight;
+
                 // Parse Status
                 ScaleState mappedState;
                 switch (motionChar)
@@ -55,12 +62,6 @@ namespace ScalesModule
                 IsStable = !Motion;
 
                 Units = (unitChar == 'L') ? "lb" : "kg";
-
-                // Parse Weight
-                string cleanWeight = weightStr.Trim();
-                decimal parsedWeight = decimal.Parse(cleanWeight);
-                
-                if (signChar == '-') parsedWeight = -parsedWeight;
 
                 Gross = parsedWeight;
             }

@@ -21,9 +21,9 @@ namespace Aurora.Views
             InitializeComponent();
 
             /*
-             * Load the application settings.
+             * Share the application settings that the main view loaded.
              */
-            _appSettings = AuroraJson.Load<AuroraSettings>("Aurora.config");
+            _appSettings = MainView.AppSettings;
 
             /*
              * Set the window defaults.

@@ -1,9 +1,9 @@
 /*
  * Manages one outgoing TCP connection. ConnectAsync connects on the thread pool, raises Connected
  * and then starts a background receive loop. That loop raises DataReceived for each chunk read
- * and, when it ends, calls DisconnectAsync. DisconnectAsync tears down the stream and socket,
- * clears them and raises Disconnected. Because the socket field goes back to null, the same
- * instance can connect again after a disconnect or a failed attempt.
+ * and, when it ends by itself, calls DisconnectAsync. DisconnectAsync tears down the stream and
+ * socket, clears them and raises Disconnected. Because the socket field goes back to null, the
+ * same instance can connect again after a disconnect or a failed attempt.
  */
 using System;
 using System.Net;
@@ -80,12 +80,12 @@ namespace IxvaLix.Communications
                     throw;
                 }
                 return;
-            }, cancellationToken);
+            });
         }
 
         /// <summary>
-        /// Returns at once when there is no socket. That is why the receive loop's own call after a
-        /// user disconnect does nothing further, and Disconnected fires once per connection.
+        /// Returns at once when there is no socket, so Disconnected fires once per connection. The
+        /// receive loop does not call it after a user disconnect, which cancels the loop first.
         /// </summary>
         public Task DisconnectAsync(CancellationToken cancellationToken = default)
         {
@@ -172,12 +172,16 @@ namespace IxvaLix.Communications
                 }
                 catch (Exception ex) when (ex is not OperationCanceledException)
                 {
-                    Error?.Invoke(this, new TcpErrorEventArgs(ex));
+                    // A user disconnect can also end the read with the stream already disposed.
+                    if (!token.IsCancellationRequested)
+                        Error?.Invoke(this, new TcpErrorEventArgs(ex));
                 }
                 finally
                 {
-                    // Always tears the connection down when the loop ends, whatever the reason.
-                    await DisconnectAsync().ConfigureAwait(false);
+                    // Tears the connection down when the loop ends by itself; after a user disconnect
+                    // the connection may already be a new one.
+                    if (!token.IsCancellationRequested)
+                        await DisconnectAsync().ConfigureAwait(false);
                 }
             }, token);
         }

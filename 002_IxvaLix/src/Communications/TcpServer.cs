@@ -98,8 +98,8 @@ namespace IxvaLix.Communications
             if (!IsRunning)
                 return;
 
-            // The token is cancelled before the listener stops, so the accept loop sees
-            // cancellation when the pending accept ends with an exception.
+            // The token is cancelled before the listener stops, so the pending accept ends with
+            // cancellation, which the accept loop does not report as an error.
             _cts!.Cancel();
             _listener?.Stop();
 
@@ -226,7 +226,7 @@ namespace IxvaLix.Communications
             {
                 while (!cancellationToken.IsCancellationRequested)
                 {
-                    var tcpClient = await _listener.AcceptTcpClientAsync().ConfigureAwait(false);
+                    var tcpClient = await _listener.AcceptTcpClientAsync(cancellationToken).ConfigureAwait(false);
                     var connectingArgs = new ClientConnectingEventArgs(tcpClient.Client.RemoteEndPoint);
                     ClientConnecting?.Invoke(this, connectingArgs);
 
