@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading.Channels;
 using IxvaLix.Communications;
@@ -76,7 +77,7 @@ public class CommunicationsTests
     }
 
     [Fact]
-    public async Task TcpClient_ConnectsAgainAfterACancelledConnectAndRightAfterADisconnect()
+    public async Task TcpClient_ConnectsAgainAfterACancelledConnectAndFromItsDisconnectedHandler()
     {
         var listener = new Sock.TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -84,23 +85,39 @@ public class CommunicationsTests
         {
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             var client = new TcpClient();
-            int disconnects = 0, errors = 0;
-            client.Disconnected += (_, _) => Interlocked.Increment(ref disconnects);
             await Assert.ThrowsAnyAsync<OperationCanceledException>(
                 () => client.ConnectAsync("127.0.0.1", port, new CancellationToken(true)));
-            client.Error += (_, _) => Interlocked.Increment(ref errors);
 
-            // The receive loop of the connection just closed must neither tear down the next one
-            // nor report its own cancelled read as an error.
-            for (int i = 1; i <= 50; i++)
+            var received = new Received();
+            int disconnects = 0, errors = 0;
+            Task? reconnect = null;
+            client.DataReceived += (_, e) => received.Add(e.Text);
+            client.Error += (_, _) => Interlocked.Increment(ref errors);
+            client.Disconnected += (_, _) =>
             {
-                var accept = listener.AcceptTcpClientAsync();
-                await client.ConnectAsync("127.0.0.1", port).WaitAsync(Wait);
-                using var peer = await accept.WaitAsync(Wait);
-                await client.DisconnectAsync();
-                Assert.Equal(i, Volatile.Read(ref disconnects));
-            }
-            Assert.Equal(0, Volatile.Read(ref errors));
+                if (Interlocked.Increment(ref disconnects) == 1)
+                    reconnect = client.ConnectAsync("127.0.0.1", port);
+            };
+            var accept = listener.AcceptTcpClientAsync();
+            await client.ConnectAsync("127.0.0.1", port).WaitAsync(Wait);
+            using var first = await accept.WaitAsync(Wait);
+            await first.GetStream().WriteAsync("a"u8.ToArray());
+            await received.WaitForAsync("a");
+
+            // The receive loop of the first connection, once it has ended, must not have torn down
+            // the second one.
+            var firstLoop = (Task)typeof(TcpClient).GetField("_receiveLoopTask",
+                BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(client)!;
+            accept = listener.AcceptTcpClientAsync();
+            await client.DisconnectAsync();
+            await reconnect!.WaitAsync(Wait);
+            await Task.WhenAny(firstLoop).WaitAsync(Wait);
+            using var second = await accept.WaitAsync(Wait);
+            await second.GetStream().WriteAsync("x"u8.ToArray());
+            await received.WaitForAsync("ax");
+            await client.SendAsync("y");
+            Assert.Equal("y", await ReadTextAsync(second, 1));
+            Assert.Equal((1, 0, true), (Volatile.Read(ref disconnects), Volatile.Read(ref errors), client.IsConnected));
         }
         finally
         {

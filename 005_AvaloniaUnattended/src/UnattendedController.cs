@@ -41,6 +41,7 @@ public class UnattendedController : BaseController, IUnattendedController, IKios
     protected override async Task RunAsyncCore()
     {
         var ct = ControllerCancellationToken;
+        string? unreachable = null;
         while (!ct.IsCancellationRequested)
         {
             var settings = LocalSettings;
@@ -51,6 +52,7 @@ public class UnattendedController : BaseController, IUnattendedController, IKios
                 new EventReceiver(channel).RegisterEventHandler(this, typeof(IKioskEventSink));
                 service.Login(settings.StationName);
                 _service = service;
+                unreachable = null;
                 Step(token => ShowIdle(LocalSettings.BlockingMessage, ct: token), _ => { });
                 try
                 {
@@ -70,8 +72,10 @@ public class UnattendedController : BaseController, IUnattendedController, IKios
             catch (Exception e)
             {
                 Trace.WriteLine("Unattended: " + e.Message);
-                var token = NewPage();
-                _ = ShowIdle($"The kiosk server {settings.Host}:{settings.Port} cannot be reached.", ct: token);
+                // Shown once while it stays so, not over the admin pages at each try.
+                var message = $"The kiosk server {settings.Host}:{settings.Port} cannot be reached.";
+                if (message != unreachable)
+                    _ = ShowIdle(unreachable = message, ct: NewPage());
                 try { await Task.Delay(3000, ct); } catch (OperationCanceledException) { }
             }
         }

@@ -58,7 +58,11 @@ public class AddScale : IAdminItem
             "Add Scale",
             buttons);
 
-        if (result?.Tag?.ToString() != "OK") return;
+        if (result?.Tag?.ToString() != "OK")
+        {
+            host.PluginManager.UnloadDevice(settings.Vm.Device);
+            return;
+        }
 
         settings.Vm.ApplyChanges();
         _ = settings.Vm.Device;

@@ -100,8 +100,9 @@ namespace ScalesModule.Admin
 
             if (device != null)
             {
-                // The instance is unloaded while it is still in Devices and only then removed from
-                // that list; when no instance is loaded, only the definition is dropped.
+                // The instance is stopped and unloaded while it is still in Devices and only then
+                // removed from that list; when no instance is loaded, only the definition is dropped.
+                await device.StopAsync();
                 host.PluginManager.UnloadDevice(device);
                 host.PluginManager.Devices.Remove(device);
             }

@@ -75,11 +75,8 @@ namespace ScalesModule.Admin
                 .FirstOrDefault(d => d.InstanceId == def.InstanceId);
 
             // Reuses the running instance matched by InstanceId, or otherwise loads one from the
-            // definition and adds it to Devices, so the settings view always gets a device.
+            // definition (LoadDevice adds it to Devices), so the settings view always gets a device.
             IDevice device = existingDevice ?? host.PluginManager.LoadDevice(def, host);
-
-            if (existingDevice is null)
-                host.PluginManager.Devices.Add(device);
 
             var configSettings = new ScaleConfigSettings();
             configSettings.Initialize(host, device, def);
@@ -96,10 +93,11 @@ namespace ScalesModule.Admin
 
             configSettings.Vm.ApplyChanges();
 
-            // Only an instance that was running before this edit is unloaded here, so a device
-            // loaded by this task stays loaded even when the model changed.
+            // Only an instance that was running before this edit is stopped and unloaded here, so a
+            // device loaded by this task stays loaded even when the model changed.
             if (configSettings.Vm.ModelChanged && existingDevice != null)
             {
+                await existingDevice.StopAsync();
                 host.PluginManager.UnloadDevice(existingDevice);
                 host.PluginManager.Devices.Remove(existingDevice);
             }
