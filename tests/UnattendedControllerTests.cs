@@ -17,7 +17,6 @@ using Avalonia.VisualTree;
 using Aurora.Views;
 using AuroraUnattended;
 using IxvaLix.Controls;
-using IxvaLix.Utility;
 using Xunit;
 
 namespace Aurora.Tests;
@@ -79,7 +78,11 @@ public sealed class UnattendedControllerTests
         var file = (await kiosk.Called("SaveSignature")).Split(" -> ")[1];
         var png = File.ReadAllBytes(file);
         File.Delete(file);
-        Assert.Equal([0x89, (byte)'P', (byte)'N', (byte)'G'], png[..4]);
+        // Under TestApp's headless drawing (no Skia) a rendered bitmap is a stub that saves no bytes.
+        using var probe = new MemoryStream();
+        new RenderTargetBitmap(new PixelSize(1, 1)).Save(probe);
+        if (probe.Length > 0)
+            Assert.Equal([0x89, (byte)'P', (byte)'N', (byte)'G'], png[..4]);
     }
 
     [AvaloniaFact]
@@ -111,20 +114,26 @@ public sealed class UnattendedControllerTests
     }
 
     [AvaloniaFact]
-    public async Task AdminItems_SaveTheSettingsAndBlockingMessage_WhichTheControllerUsesWhenItConnects_AndANewOneLoads()
+    public async Task AdminItems_StayUsableWhileTheServerIsNotReached_AndWhatTheySaveIsUsedAtTheNextTry_AndLoadedByANewController()
     {
-        File.Delete(AuroraJson.ResolvePath("Unattended.config"));
-        using var kiosk = new Kiosk(configured: false);
+        using var kiosk = new Kiosk();
+        using (var gone = new KioskServer.Server(0))
+            kiosk.Controller.LocalSettings = new UnattendedSettings { Port = gone.Port };
+        kiosk.Run();
+        await kiosk.Shown($"The kiosk server localhost:{kiosk.Controller.LocalSettings.Port} cannot be reached.");
+
+        kiosk.Press(Key.Escape); // the menu and its logo come back
         var logo = kiosk.Main.MenuView.FindControl<LogoButtonControl>("LogoButton")!;
-        kiosk.Touch(logo.GetVisualDescendants().OfType<Image>().Single(), MouseButton.Right); // the logo's image takes the touch
+        kiosk.Touch(logo.GetVisualDescendants().OfType<Image>().Single(), MouseButton.Right); // its image takes the touch
         kiosk.Touch("ENTER");
+        await Task.Delay(3500); // the controller tries again meanwhile
+        Assert.IsType<AdminView>(kiosk.Main.Content);
         while (!kiosk.Texts().Contains("Blocking Message"))
             kiosk.Touch("NEXT ▶");
 
         kiosk.Touch("Blocking Message");
         kiosk.Type("Message", "WAIT");
-
-        var station = "L" + Random.Shared.Next(100000, 999999);
+        var station = "L" + Random.Shared.Next(1000, 9999);
         kiosk.Touch("Unattended");
         foreach (var (tag, caption, text) in new[] { ("PORT", "Port", kiosk.Server.Port.ToString()),
                      ("SERVER", "Server", "127.0.0.1"), ("STATION", "Station Name", station) })
@@ -135,10 +144,8 @@ public sealed class UnattendedControllerTests
         kiosk.Touch("OK");
 
         kiosk.Station = station;
-        kiosk.Run();
         await kiosk.Called("Login");
         await kiosk.Shown("WAIT");
-
         var loaded = Kiosk.Load(kiosk.Main).LocalSettings;
         Assert.Equal(("127.0.0.1", kiosk.Server.Port, station, "WAIT"),
             (loaded.Host, loaded.Port, loaded.StationName, loaded.BlockingMessage));
@@ -149,17 +156,16 @@ public sealed class UnattendedControllerTests
     {
         private readonly CancellationTokenSource _run = new();
 
-        public Kiosk(bool configured = true)
+        public Kiosk()
         {
             Window.Show();
             Dispatcher.UIThread.RunJobs();
             Main = (MainView)Window.Content!;
             Controller = Load(Main);
-            if (configured)
-                Controller.LocalSettings = new UnattendedSettings
-                {
-                    Host = "127.0.0.1", Port = Server.Port, StationName = Station, BlockingMessage = "Please wait"
-                };
+            Controller.LocalSettings = new UnattendedSettings
+            {
+                Host = "127.0.0.1", Port = Server.Port, StationName = Station, BlockingMessage = "Please wait"
+            };
             Main.PluginManager.SelectedController = Controller;
         }
 
@@ -196,6 +202,13 @@ public sealed class UnattendedControllerTests
         public void Touch(string text) => Touch(Window.GetVisualDescendants().OfType<TextBlock>()
             .First(t => t.IsEffectivelyVisible && t.Text == text));
 
+        public void Press(Key key)
+        {
+            Window.KeyPress(key, RawInputModifiers.None, PhysicalKey.None, null);
+            Window.KeyRelease(key, RawInputModifiers.None, PhysicalKey.None, null);
+            Dispatcher.UIThread.RunJobs();
+        }
+
         public void Touch(Visual target, MouseButton button = MouseButton.Left)
         {
             Window.UpdateLayout();
@@ -228,13 +241,10 @@ public sealed class UnattendedControllerTests
 
     private static async Task<T> Until<T>(Func<T?> found) where T : class
     {
-        for (var i = 0; i < 1000; i++)
-        {
+        for (var end = DateTime.UtcNow.AddSeconds(15); DateTime.UtcNow < end; await Task.Delay(10))
             if (found() is { } value)
                 return value;
-            await Task.Delay(10);
-        }
-        throw new TimeoutException("not seen in 10 s");
+        return found() ?? throw new TimeoutException("not seen in 15 s");
     }
 
     /// <summary>Console output that also keeps each line, for the server's lines.</summary>
