@@ -4,7 +4,7 @@
  * assembly loads, HOME points to a temporary folder with a Documents folder in it, so the settings
  * that AuroraJson and LocalSettings keep under "Aurora Desktop" in the documents folder go there and
  * no test touches the user's own folder (on Linux and macOS; Windows takes the documents folder
- * from the shell, not from HOME).
+ * from the shell, not from HOME). The folder goes when the test process ends.
  */
 using System.Runtime.CompilerServices;
 using Avalonia;
@@ -26,6 +26,10 @@ public static class TestAppBuilder
         Environment.SetEnvironmentVariable("HOME", Home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
         Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            try { Directory.Delete(Home, true); } catch (IOException) { }
+        };
     }
 
     public static AppBuilder BuildAvaloniaApp()

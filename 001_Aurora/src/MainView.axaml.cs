@@ -94,12 +94,12 @@ public partial class MainView : UserControl, IHostInterface
 
     /// <summary>
     /// Shows the page that <paramref name="create"/> makes, on the UI thread, over what is on
-    /// screen, and completes when it ends: a BaseView by Complete, any page by what
-    /// <paramref name="end"/> hands over, or as Canceled by the token or ResetAsync. What was on
-    /// screen before it then comes back.
+    /// screen; <paramref name="prepare"/> fills it and may hook its end. A BaseView also ends by
+    /// Complete, and any page ends as Canceled by the token or ResetAsync. What was on screen
+    /// before it then comes back.
     /// </summary>
     private Task<PageCompletedEventArgs> ShowPageAsync<TView>(Func<TView> create, CancellationToken cancellationToken,
-        Action<TView, Action<PageCompletedEventArgs>>? end = null) where TView : Control
+        Action<TView, Action<PageCompletedEventArgs>>? prepare = null) where TView : Control
         => Dispatcher.UIThread.InvokeAsync(async () =>
         {
             TView view = create();
@@ -121,9 +121,9 @@ public partial class MainView : UserControl, IHostInterface
                 _pages.RemoveAt(i);
             }
 
+            prepare?.Invoke(view, e => End(view, e));
             if (view is BaseView page)
                 page.Complete += End;
-            end?.Invoke(view, e => End(view, e));
 
             _pages.Add((view, Content));
             Content = view;
@@ -188,11 +188,7 @@ public partial class MainView : UserControl, IHostInterface
         => Dispatcher.UIThread.InvokeAsync(() => ShowViewAsync(new TView(), cancellationToken));
 
     public Task<PageCompletedEventArgs> ShowViewAsync(IHostableView view, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
-        {
-            view.Host = this;
-            return (Control)view;
-        }, cancellationToken);
+        => ShowPageAsync(() => (Control)view, cancellationToken, (_, _) => view.Host = this);
 
     public Task<ButtonBarButton> ShowPopupAsync<TView>(string caption, IEnumerable<ButtonBarButton> buttons,
         CancellationToken cancellationToken = default) where TView : class, IHostableView, new()
@@ -201,117 +197,76 @@ public partial class MainView : UserControl, IHostInterface
     public async Task<ButtonBarButton> ShowPopupAsync(IHostableView view, string caption, IEnumerable<ButtonBarButton> buttons,
         CancellationToken cancellationToken = default)
     {
-        var result = await ShowPageAsync(() =>
+        var result = await ShowPageAsync(() => new PopupView { Caption = caption }, cancellationToken, (popup, end) =>
         {
             view.Host = this;
-            var popup = new PopupView { Caption = caption };
             popup.ShowPopup((Control)view, buttons);
-            return popup;
-        }, cancellationToken, (popup, end) => popup.ButtonClicked += (_, button) =>
-        {
-            var e = new PopupButtonClickedEventArgs(button);
-            view.OnPopupButtonClicked(e);
-            if (e.CanClose)
-                end(new PageCompletedEventArgs(PageResult.Complete, button));
+            popup.ButtonClicked += (_, button) =>
+            {
+                var e = new PopupButtonClickedEventArgs(button);
+                view.OnPopupButtonClicked(e);
+                if (e.CanClose)
+                    end(new(PageResult.Complete, button));
+            };
         });
         return result.Data as ButtonBarButton;
     }
 
     public Task<PageCompletedEventArgs> ShowAdminPanelAsync(CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
+        => ShowPageAsync(() => new AdminView { Host = this }, cancellationToken, (view, end) =>
         {
-            var view = new AdminView { Host = this };
             view.Refresh(AdminModes.User, _pluginManager.SelectedController?.Id ?? Guid.Empty);
-            return view;
-        }, cancellationToken, (view, end) => view.CloseRequested += (_, _) => end(new PageCompletedEventArgs(PageResult.Complete, null)));
+            view.CloseRequested += (_, _) => end(new(PageResult.Complete, null));
+        });
 
     public Task<PageCompletedEventArgs> ShowIdleAsync(string caption, int timeoutSeconds = 0, CancellationToken cancellationToken = default)
         => ShowIdleAsync(caption, null, timeoutSeconds, cancellationToken);
 
     public Task<PageCompletedEventArgs> ShowIdleAsync(string caption, IImage image, int timeoutSeconds = 0, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
-        {
-            var view = new IdleView { Caption = caption, IdleImage = image };
-            view.SetTimeout(timeoutSeconds);
-            return view;
-        }, cancellationToken);
+        => ShowPageAsync(() => new IdleView { Caption = caption, IdleImage = image }, cancellationToken,
+            (view, _) => view.SetTimeout(timeoutSeconds));
 
     public Task<PageCompletedEventArgs> ShowMainMenuAsync(IList<GalleryItem> items, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
+        => ShowPageAsync(() => MenuView, cancellationToken, (view, _) =>
         {
-            MenuView.MenuItems.Clear();
+            view.MenuItems.Clear();
             foreach (var item in items)
-                MenuView.MenuItems.Add(item);
-            MenuView.Refresh();
-            return MenuView;
-        }, cancellationToken);
+                view.MenuItems.Add(item);
+            view.Refresh();
+        });
 
     public Task<PageCompletedEventArgs> ShowKeyboardAsync(string caption, string value, KeyboardType mode, CancellationToken cancellationToken = default)
         => ShowPageAsync(() => new KeyboardView { Caption = caption, Entry = value, KeyboardType = mode }, cancellationToken);
 
     public Task<PageCompletedEventArgs> ShowPickListAsync<T>(string caption, string displayMember, IEnumerable<T> items, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
-        {
-            var view = new PickListView();
-            view.LoadFromList(caption, displayMember, items);
-            return view;
-        }, cancellationToken);
+        => ShowPageAsync(() => new PickListView(), cancellationToken, (view, _) => view.LoadFromList(caption, displayMember, items));
 
     public Task<PageCompletedEventArgs> ShowPickListAsync(string caption, string displayMember, DataTable table, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
-        {
-            var view = new PickListView();
-            view.LoadFromDataTable(caption, displayMember, table);
-            return view;
-        }, cancellationToken);
+        => ShowPageAsync(() => new PickListView(), cancellationToken, (view, _) => view.LoadFromDataTable(caption, displayMember, table));
 
     public Task<PageCompletedEventArgs> ShowGalleryAsync<T>(string caption, string displayMember, IEnumerable<T> items, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
-        {
-            var view = new GalleryView();
-            view.LoadFromList(caption, displayMember, items);
-            return view;
-        }, cancellationToken);
+        => ShowPageAsync(() => new GalleryView(), cancellationToken, (view, _) => view.LoadFromList(caption, displayMember, items));
 
     public Task<PageCompletedEventArgs> ShowGalleryAsync(string caption, string displayMember, DataTable table, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
-        {
-            var view = new GalleryView();
-            view.LoadFromDataTable(caption, displayMember, table);
-            return view;
-        }, cancellationToken);
+        => ShowPageAsync(() => new GalleryView(), cancellationToken, (view, _) => view.LoadFromDataTable(caption, displayMember, table));
 
     public Task<PageCompletedEventArgs> ShowGalleryAsync(string caption, IEnumerable<GalleryItem> items, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
-        {
-            var view = new GalleryView();
-            view.LoadFromGalleryItems(caption, items);
-            return view;
-        }, cancellationToken);
+        => ShowPageAsync(() => new GalleryView(), cancellationToken, (view, _) => view.LoadFromGalleryItems(caption, items));
 
     public Task<PageCompletedEventArgs> ShowDynamicGalleryAsync(string caption, string displayMember, DataTable table, DynamicGalleryMode mode, int threshold, CancellationToken ct = default)
-        => ShowPageAsync(() =>
-        {
-            var view = new DynamicGalleryView { Mode = mode, Threshold = threshold };
-            view.LoadFromDataTable(caption, displayMember, table);
-            return view;
-        }, ct);
+        => ShowPageAsync(() => new DynamicGalleryView { Mode = mode, Threshold = threshold }, ct,
+            (view, _) => view.LoadFromDataTable(caption, displayMember, table));
 
     public Task<PageCompletedEventArgs> ShowDynamicGalleryAsync<T>(string caption, string displayMember, IEnumerable<T> items, DynamicGalleryMode mode, int threshold, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
-        {
-            var view = new DynamicGalleryView { Mode = mode, Threshold = threshold };
-            view.LoadFromList(caption, displayMember, items);
-            return view;
-        }, cancellationToken);
+        => ShowPageAsync(() => new DynamicGalleryView { Mode = mode, Threshold = threshold }, cancellationToken,
+            (view, _) => view.LoadFromList(caption, displayMember, items));
 
     public Task<PageCompletedEventArgs> ShowMessageBoxAsync(string caption, string message, IEnumerable<ButtonBarButton> buttons, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
+        => ShowPageAsync(() => new MessageBoxView(), cancellationToken, (view, end) =>
         {
-            var view = new MessageBoxView();
             view.ShowMessage(caption, message, buttons);
-            return view;
-        }, cancellationToken, (view, end) => view.ButtonClicked += (_, button) => end(new PageCompletedEventArgs(PageResult.Complete, button)));
+            view.ButtonClicked += (_, button) => end(new(PageResult.Complete, button));
+        });
 
     public async Task<ButtonBarButton> ShowMessageBoxDialogAsync(string caption, string message, IEnumerable<ButtonBarButton> buttons, CancellationToken cancellationToken = default)
         => (await ShowMessageBoxAsync(caption, message, buttons, cancellationToken)).Data as ButtonBarButton;
@@ -321,15 +276,11 @@ public partial class MainView : UserControl, IHostInterface
             (view, end) => view.CloseRequested += (_, e) => end(e));
 
     public Task<PageCompletedEventArgs> ShowSignatureAsync(string caption, CancellationToken cancellationToken = default)
-        => ShowPageAsync(() =>
+        => ShowPageAsync(() => new SignatureView(), cancellationToken, (view, end) =>
         {
-            var view = new SignatureView();
             view.ShowSignature(caption);
-            return view;
-        }, cancellationToken, (view, end) =>
-        {
-            view.AcceptClicked += (_, _) => end(new PageCompletedEventArgs(PageResult.Complete, view.GetSignatureData()));
-            view.CancelClicked += (_, _) => end(new PageCompletedEventArgs(PageResult.Canceled, null));
+            view.AcceptClicked += (_, _) => end(new(PageResult.Complete, view.GetSignatureData()));
+            view.CancelClicked += (_, _) => end(new(PageResult.Canceled, null));
         });
 
     public async Task<SignatureData> ShowSignatureDialogAsync(string caption, CancellationToken cancellationToken = default)
