@@ -1,6 +1,6 @@
 /*
  * The Avalonia application of the tests: Aurora's App (Fluent theme; no window of its own, as the
- * headless lifetime is not a classic desktop one) on the headless platform. As soon as the test
+ * headless lifetime is not a classic desktop one) on the headless platform, drawn with Skia. As soon as the test
  * assembly loads, HOME points to a temporary folder with a Documents folder in it, so the settings
  * that AuroraJson and LocalSettings keep under "Aurora Desktop" in the documents folder go there and
  * no test touches the user's own folder (on Linux and macOS; Windows takes the documents folder
@@ -33,5 +33,5 @@ public static class TestAppBuilder
     }
 
     public static AppBuilder BuildAvaloniaApp()
-        => AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        => AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 }

@@ -78,11 +78,7 @@ public sealed class UnattendedControllerTests
         var file = (await kiosk.Called("SaveSignature")).Split(" -> ")[1];
         var png = File.ReadAllBytes(file);
         File.Delete(file);
-        // Under TestApp's headless drawing (no Skia) a rendered bitmap is a stub that saves no bytes.
-        using var probe = new MemoryStream();
-        new RenderTargetBitmap(new PixelSize(1, 1)).Save(probe);
-        if (probe.Length > 0)
-            Assert.Equal([0x89, (byte)'P', (byte)'N', (byte)'G'], png[..4]);
+        Assert.Equal([0x89, (byte)'P', (byte)'N', (byte)'G'], png[..4]);
     }
 
     [AvaloniaFact]
