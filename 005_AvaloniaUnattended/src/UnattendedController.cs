@@ -50,12 +50,13 @@ public class UnattendedController : BaseController, IUnattendedController, IKios
                 using var channel = new TcpClientChannel(settings.Host, settings.Port);
                 var service = CoKioskService.Create(new Message(), channel);
                 new EventReceiver(channel).RegisterEventHandler(this, typeof(IKioskEventSink));
-                service.Login(settings.StationName);
+                // Ready before Login: the server may send the first step at once.
                 _service = service;
-                unreachable = null;
                 Step(token => ShowIdle(LocalSettings.BlockingMessage, ct: token), _ => { });
                 try
                 {
+                    service.Login(settings.StationName);
+                    unreachable = null;
                     while (service.Ping())
                         await Task.Delay(1000, ct);
                 }
