@@ -39,7 +39,8 @@ public sealed class UnattendedControllerTests
 
         kiosk.Server.Command($"menu Coffee=1={image};Tea=2");
         await kiosk.Shown("Coffee", "Tea");
-        Assert.IsAssignableFrom<Bitmap>(kiosk.Main.MenuView.MenuItems[0].Image);
+        var coffee = Assert.IsAssignableFrom<Bitmap>(kiosk.Main.MenuView.MenuItems[0].Image);
+        Assert.Contains(kiosk.Window.GetVisualDescendants().OfType<Image>(), i => i.IsEffectivelyVisible && i.Source == coffee);
         kiosk.Touch("Tea");
         Assert.Equal("CompleteStep(Entry=2)", await kiosk.Called("CompleteStep"));
         await kiosk.Shown("Please wait");

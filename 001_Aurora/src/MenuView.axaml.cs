@@ -311,6 +311,7 @@ public partial class MenuView : BaseView
             return new KeyboardKey
             {
                 Caption = item.Caption ?? string.Empty,
+                Image = item.Image,
                 Value = item,
                 Row = row,
                 Column = col,
