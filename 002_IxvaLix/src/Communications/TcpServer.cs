@@ -115,14 +115,16 @@ namespace IxvaLix.Communications
                 }
             }
 
-            // Each DisconnectAsync call runs RemoveClient, which deletes from _clients during this
-            // loop; ConcurrentDictionary enumeration tolerates that, and ClientDisconnected fires
-            // for each client.
+            // Each client is removed here, not only by its own close callback, which may still be
+            // on its way from the cancelled receive loop when the Clear below runs; RemoveClient
+            // deletes from _clients during this loop, which ConcurrentDictionary enumeration
+            // tolerates, and ClientDisconnected fires once for each client.
             foreach (var client in _clients.Values)
             {
                 try
                 {
                     await client.DisconnectAsync(cancellationToken).ConfigureAwait(false);
+                    RemoveClient(client.Id);
                 }
                 catch
                 {
