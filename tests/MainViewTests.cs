@@ -219,6 +219,14 @@ public sealed class MainViewTests
             ["Fruit", "Apple"], () => { Touch(window, "Apple"); Touch(window, "OK"); });
         Assert.Same(fruits[0], Assert.IsType<GalleryItem>(dynamic.Data).Value);
 
+        // Gallery mode shows the tiles whatever the threshold, also when it is chosen once the items are in.
+        var tapped = await Page(() => main.ShowDynamicGalleryAsync("Fruit", "Name", fruits, DynamicGalleryMode.Auto, 1), ["Fruit", "Pear"], () =>
+        {
+            window.GetVisualDescendants().OfType<DynamicGalleryView>().Single().Mode = DynamicGalleryMode.Gallery;
+            Touch(window, "Pear");
+        });
+        Assert.Same(fruits[1], Assert.IsType<GalleryItem>(tapped.Data).Value);
+
         ButtonBarButton yes = new() { Caption = "Yes" }, no = new() { Caption = "No" };
         var button = await Page(() => main.ShowMessageBoxDialogAsync("Tare", "Keep the tare?", [yes, no]),
             ["Tare", "Keep the tare?", "Yes"], () => Touch(window, "No"));

@@ -272,7 +272,9 @@ public sealed class ScalesModuleTests
         var device = main.PluginManager.Devices.Single();
 
         Touch(window, Find<Button>(main.MenuView.FindControl<WeightViewerControl>("WeightViewer")!));
-        Pick(window, "Platform");
+        Touch(window, "Platform");
+        Assert.Equal(device.InstanceId, Find<ScaleSelectionView>(window).SelectedScaleInstanceId);
+        Touch(window, "OK");
         await Until(() => device.IsConnected);
         com.Write("01    12.50      0.25    B\r"u8); // Bilanciai: net 2-10, tare 13-20, status 25
         await Until(() => Texts(window).Contains("Gross 12.75 lb"));

@@ -61,6 +61,7 @@ public partial class DynamicGalleryView : BaseView
 
         private DataTable? _dataTableSource;
         private List<object>? _listSource;
+        private Action? _reloadList;
 
         public DynamicGalleryView()
         {
@@ -109,8 +110,8 @@ public partial class DynamicGalleryView : BaseView
 
         private bool UsePickList(int itemCount)
         {
-                if (Mode == IxvaLix.Controls.DynamicGalleryMode.PickList)
-                        return true;
+                if (Mode != IxvaLix.Controls.DynamicGalleryMode.Auto)
+                        return Mode == IxvaLix.Controls.DynamicGalleryMode.PickList;
                 if (Threshold <= 0)
                         return false;
                 return itemCount > Threshold;
@@ -149,6 +150,7 @@ public partial class DynamicGalleryView : BaseView
                 var materialized = items?.Cast<object>().ToList() ?? new List<object>();
                 _dataTableSource = null;
                 _listSource = materialized;
+                _reloadList = () => LoadFromList(Caption ?? string.Empty, DisplayMember ?? string.Empty, items);
 
                 int count = materialized.Count;
                 bool pick = UsePickList(count);
@@ -172,7 +174,7 @@ public partial class DynamicGalleryView : BaseView
                         return;
                 }
                 if (_listSource != null)
-                        LoadFromList(Caption ?? string.Empty, DisplayMember ?? string.Empty, _listSource);
+                        _reloadList?.Invoke();
         }
 
         private void ApplyMode(bool usePickList)

@@ -258,7 +258,7 @@ public partial class PickListView : BaseView
                     Entry = Entry[..^1];
                 break;
             case KeyboardSpecialKeys.Enter:
-                DoComplete(PageResult.OK);
+                CompleteWithSelection();
                 break;
             case KeyboardSpecialKeys.ESCAPE:
                 DoComplete(PageResult.Cancel);

@@ -328,10 +328,11 @@ public sealed class PluginManager : IPluginManager
     /// </summary>
     public void LoadAllDevices(IHostInterface _host)
     {
-        // Clearing drops the old instances without stopping or disposing them, and every
-        // definition then gets a fresh instance. Two definitions with the same InstanceId still
-        // meet: with equal TypeIds the second reuses the first, otherwise the second unloads it.
-        Devices.Clear();
+        // The old instances are stopped and unloaded, and every definition then gets a fresh
+        // instance. Two definitions with the same InstanceId still meet: with equal TypeIds the
+        // second reuses the first, otherwise the second unloads it.
+        _ = StopAllDevicesAsync();
+        UnloadAllDevices();
         foreach (var def in DeviceDefinitions)
         {
             try

@@ -144,7 +144,7 @@ public class UnattendedController : BaseController, IUnattendedController, IKios
         token), CompleteStep);
 
     public void OnGallery(string Caption, Unattended.GalleryItem[] Items) => Step(token => Host.ShowDynamicGalleryAsync(
-        Caption, nameof(Unattended.GalleryItem.Caption), Items, DynamicGalleryMode.Gallery, LocalSettings.DynamicThreshold, token), CompleteStep);
+        Caption, nameof(Unattended.GalleryItem.Caption), Items, DynamicGalleryMode.Auto, LocalSettings.DynamicThreshold, token), CompleteStep);
 
     public void OnList(string Caption, ListItem[] Items) => Step(token => Host.ShowPickListAsync(
         Caption, nameof(ListItem.Caption), Items, token), CompleteStep);

@@ -24,7 +24,8 @@ public class UnattendedSettingsItem : IAdminItem
         try
         {
             var uri = new Uri("avares://AvaloniaUnattended/Assets/brand.png");
-            Image = new Bitmap(AssetLoader.Open(uri));
+            using var stream = AssetLoader.Open(uri);
+            Image = new Bitmap(stream);
         }
         catch (Exception e)
         {
