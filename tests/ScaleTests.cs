@@ -65,6 +65,53 @@ public class ScaleTests
         }
     }
 
+    [Theory]
+    [InlineData(ConnectionMode.COM)]
+    [InlineData(ConnectionMode.TCP)]
+    public async Task AScaleWhoseLineDrops_IsNotConnected_AndConnectsAgain(ConnectionMode mode)
+    {
+        var scalePeer = new Sock.TcpListener(IPAddress.Loopback, 0);
+        scalePeer.Start();
+        var scale = new ZendaliaScale(NullHost.Instance)
+        {
+            ConnectionMode = mode,
+            HostNameOrAddress = "127.0.0.1",
+            Port = ((IPEndPoint)scalePeer.LocalEndpoint).Port
+        };
+        // The scale's end of the line: a pseudo-terminal whose other end the device opens, or the accepted connection.
+        async Task<Stream> Plug()
+        {
+            if (mode == ConnectionMode.COM)
+            {
+                var com = ScalesModuleTests.PseudoTerminal(out var path);
+                scale.PortName = path;
+                Assert.True(await scale.ConnectAsync().WaitAsync(Wait));
+                return com;
+            }
+            var accept = scalePeer.AcceptTcpClientAsync();
+            Assert.True(await scale.ConnectAsync().WaitAsync(Wait));
+            return (await accept.WaitAsync(Wait)).GetStream();
+        }
+        try
+        {
+            var line = await Plug();
+            await line.WriteAsync("1 0000100LG \r"u8.ToArray());
+            await ScalesModuleTests.Until(() => scale.Gross == 100);
+            line.Dispose();
+            await ScalesModuleTests.Until(() => !scale.IsConnected);
+
+            line = await Plug();
+            await line.WriteAsync("1 0000200LG \r"u8.ToArray());
+            await ScalesModuleTests.Until(() => scale.Gross == 200);
+            await scale.StopAsync().WaitAsync(Wait);
+            line.Dispose();
+        }
+        finally
+        {
+            scalePeer.Stop();
+        }
+    }
+
     private const string Bilanciai = "01    12.50      0.25    @\r"; // net 2-10, tare 13-20, status 25 (0x02 clear: motion)
 
     public static TheoryData<string, string[], string, string, string, ScaleState, bool> Frames => new()

@@ -106,7 +106,7 @@ public sealed class ScalesModuleTests
         Touch(window, "OK");
     }
 
-    private static async Task Until(Func<bool> condition)
+    internal static async Task Until(Func<bool> condition)
     {
         for (int i = 0; i < 500 && !condition(); i++)
             await Task.Delay(20);
@@ -134,7 +134,7 @@ public sealed class ScalesModuleTests
     [DllImport("libc")] private static extern int ptsname_r(int fd, byte[] name, nint length);
 
     /// <summary>A scale on a serial line: a pseudo-terminal, whose other end the device opens at the path.</summary>
-    private static FileStream PseudoTerminal(out string path)
+    internal static FileStream PseudoTerminal(out string path)
     {
         int fd = posix_openpt(0x102); // O_RDWR | O_NOCTTY
         var name = new byte[128];

@@ -41,6 +41,7 @@ namespace AuroraPlugin
       _server = new TcpServer();
 
       _client.DataReceived += OnTcpDataReceived;
+      _client.Disconnected += (_, _) => IsConnected = false;
       _server.ClientDataReceived += OnServerClientDataReceived;
     }
 
@@ -118,6 +119,13 @@ namespace AuroraPlugin
         {
           _serialCts?.Cancel();
 
+          // Closed before the receive loop is awaited: where the pending read ignores the
+          // cancellation, closing the port is what ends it.
+          if (_serialPort.IsOpen)
+          {
+            _serialPort.Close();
+          }
+
           if (_serialReceiveTask != null)
           {
             try
@@ -126,11 +134,6 @@ namespace AuroraPlugin
             }
             catch
             { }
-          }
-
-          if (_serialPort.IsOpen)
-          {
-            _serialPort.Close();
           }
 
           _serialPort.Dispose();
@@ -340,6 +343,10 @@ namespace AuroraPlugin
       catch (Exception ex)
       {
         System.Diagnostics.Trace.WriteLine($"Serial receive error for {Name} ({InstanceId}): {ex.Message}");
+
+        // The port failed or its device went away: release it, so that ConnectAsync opens it again.
+        _serialPort?.Close();
+        IsConnected = false;
       }
     }
 
