@@ -96,7 +96,7 @@ public class CommunicationsTests
             client.Disconnected += (_, _) =>
             {
                 if (Interlocked.Increment(ref disconnects) == 1)
-                    reconnect = client.ConnectAsync("127.0.0.1", port);
+                    (reconnect = client.ConnectAsync("127.0.0.1", port)).Wait(Wait);
             };
             var accept = listener.AcceptTcpClientAsync();
             await client.ConnectAsync("127.0.0.1", port).WaitAsync(Wait);
@@ -118,6 +118,48 @@ public class CommunicationsTests
             await client.SendAsync("y");
             Assert.Equal("y", await ReadTextAsync(second, 1));
             Assert.Equal((1, 0, true), (Volatile.Read(ref disconnects), Volatile.Read(ref errors), client.IsConnected));
+
+            // The second connection, made before the handler returned, still ends on a disconnect.
+            var secondLoop = (Task)typeof(TcpClient).GetField("_receiveLoopTask",
+                BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(client)!;
+            await client.DisconnectAsync();
+            await Task.WhenAny(secondLoop).WaitAsync(Wait);
+            await AssertClosedAsync(second);
+            Assert.Equal((2, 0, false), (Volatile.Read(ref disconnects), Volatile.Read(ref errors), client.IsConnected));
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public async Task TcpClient_RaisesDisconnectedOnce_WhenThePeerClosesAsTheUserDisconnects()
+    {
+        var listener = new Sock.TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        try
+        {
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port, twice = 0;
+            for (int i = 0; i < 400; i++)
+            {
+                var client = new TcpClient();
+                int disconnects = 0;
+                client.Disconnected += (_, _) => Interlocked.Increment(ref disconnects);
+                var accept = listener.AcceptTcpClientAsync();
+                await client.ConnectAsync("127.0.0.1", port).WaitAsync(Wait);
+                using var peer = await accept.WaitAsync(Wait);
+                var go = new ManualResetEventSlim();
+                int spin = i % 50 * 100;
+                var close = Task.Run(() => { go.Wait(); peer.Close(); });
+                var disconnect = Task.Run(() => { go.Wait(); Thread.SpinWait(spin); return client.DisconnectAsync(); });
+                go.Set();
+                await Task.WhenAll(close, disconnect).WaitAsync(Wait);
+                await Task.Delay(5);
+                if (Volatile.Read(ref disconnects) != 1)
+                    twice++;
+            }
+            Assert.Equal(0, twice);
         }
         finally
         {
@@ -171,6 +213,16 @@ public class CommunicationsTests
         Assert.Equal(clientB.Id, await NextAsync(disconnected));
         await AssertClosedAsync(b);
         Assert.False(server.IsRunning);
+
+        // Stopped after the caller's token ended it, the server lets the port go for the next start.
+        using (var cts = new CancellationTokenSource())
+        {
+            await server.StartAsync(port, cts.Token);
+            cts.Cancel();
+            await server.StopAsync();
+        }
+        await server.StartAsync(port);
+        Assert.True(server.IsRunning);
         lock (errors) Assert.Empty(errors);
     }
 }

@@ -213,6 +213,7 @@ public sealed class MainViewTests
         var tile = await Page(() => main.ShowGalleryAsync("Colours", "Colour", table), ["Colours", "Red", "Blue"],
             () => Touch(window, "Blue"));
         Assert.Same(table.Rows[1], Assert.IsType<GalleryItem>(tile.Data).Value);
+        Assert.True(((GalleryItem)tile.Data!).IsSelected);
 
         // Above the threshold the dynamic gallery is a pick list: the OK button is there.
         var dynamic = await Page(() => main.ShowDynamicGalleryAsync("Fruit", "Name", fruits, DynamicGalleryMode.Auto, 1),
@@ -263,7 +264,13 @@ public sealed class MainViewTests
         Assert.Same(ok, closedBy);
 
         var view = new TestView();
-        var ended = await Page(() => main.ShowViewAsync(view), ["Body"], () => Touch(window, "Done"));
+        var ended = await Page(() => main.ShowViewAsync(view), ["Body", "Tile", "Key"], () =>
+        {
+            // Stacked, the gallery and the keyboard take the height their tile and key need.
+            Assert.All(window.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible && t.Text is "Tile" or "Key"),
+                t => Assert.True(t.Bounds.Height > 0));
+            Touch(window, "Done");
+        });
         Assert.Equal((main, PageResult.Complete, "done"), (view.Host, ended.Result, ended.Data));
         window.Close();
     }
@@ -308,14 +315,16 @@ public sealed class MainViewTests
 
     private sealed record Fruit(string Name);
 
-    /// <summary>A plugin's view: a body text and a Done button that completes it.</summary>
+    /// <summary>A plugin's view: a body text, a gallery and a keyboard stacked, and a Done button that completes it.</summary>
     private sealed class TestView : BaseView, IHostableView
     {
         public TestView()
         {
             var done = new Button { Content = "Done" };
             done.Click += (_, _) => OnComplete(PageResult.Complete, "done");
-            Content = new StackPanel { Children = { new TextBlock { Text = "Body" }, done } };
+            var gallery = new GalleryControl { Items = [new GalleryItem { Caption = "Tile" }] };
+            var keyboard = new CustomKeyboardControl { Keys = [new KeyboardKey { Caption = "Key" }] };
+            Content = new StackPanel { Children = { new TextBlock { Text = "Body" }, gallery, keyboard, done } };
         }
 
         public IHostInterface Host { get; set; }

@@ -74,6 +74,7 @@ namespace IxvaLix.Communications
                 }
                 catch (Exception ex)
                 {
+                    _tcpClient?.Dispose();
                     _tcpClient = null;
                     _stream = null;
                     Error?.Invoke(this, new TcpErrorEventArgs(ex));
@@ -84,16 +85,21 @@ namespace IxvaLix.Communications
         }
 
         /// <summary>
-        /// Returns at once when there is no socket, so Disconnected fires once per connection. The
-        /// receive loop does not call it after a user disconnect, which cancels the loop first.
+        /// Returns at once when there is no socket, so Disconnected fires once per connection; the
+        /// socket is taken in one step, so of a user call and the receive loop's call at the same
+        /// time only one goes on. The receive loop does not call it after a user disconnect, which
+        /// cancels the loop first.
         /// </summary>
         public Task DisconnectAsync(CancellationToken cancellationToken = default)
         {
-            if (_tcpClient is null)
+            var tcpClient = Interlocked.Exchange(ref _tcpClient, null);
+            if (tcpClient is null)
                 return Task.CompletedTask;
 
             // Cancelled first so the pending read in the receive loop stops.
-            _receiveCts?.Cancel();
+            var receiveCts = _receiveCts;
+            _receiveCts = null;
+            receiveCts?.Cancel();
 
             try
             {
@@ -103,20 +109,18 @@ namespace IxvaLix.Communications
 
             try
             {
-                _tcpClient.Close();
-                _tcpClient.Dispose();
+                tcpClient.Close();
+                tcpClient.Dispose();
             }
             catch { }
 
-            _tcpClient = null;
             _stream = null;
 
             // Raised after the fields are cleared, so handlers see IsConnected as false and may
-            // call ConnectAsync again.
+            // call ConnectAsync again; the token source disposed after it is this connection's.
             Disconnected?.Invoke(this, EventArgs.Empty);
 
-            _receiveCts?.Dispose();
-            _receiveCts = null;
+            receiveCts?.Dispose();
 
             return Task.CompletedTask;
         }
@@ -140,7 +144,8 @@ namespace IxvaLix.Communications
 
         /// <summary>
         /// Uses the same scheme as the server side: reads of up to 4096 bytes, one copied chunk per
-        /// event, and each chunk decoded on its own.
+        /// event, and one decoder for the connection, so a character split across two reads comes
+        /// whole in the second chunk's text.
         /// </summary>
         private void StartReceiveLoop()
         {
@@ -150,6 +155,7 @@ namespace IxvaLix.Communications
             _receiveLoopTask = Task.Run(async () =>
             {
                 var buffer = new byte[4096];
+                var decoder = _encoding.GetDecoder();
 
                 try
                 {
@@ -167,7 +173,9 @@ namespace IxvaLix.Communications
                         // raise event
                         var data = new byte[read];
                         Buffer.BlockCopy(buffer, 0, data, 0, read);
-                        DataReceived?.Invoke(this, new DataReceivedEventArgs(data, _encoding.GetString(data)));
+                        var chars = new char[decoder.GetCharCount(data, 0, read)];
+                        decoder.GetChars(data, 0, read, chars, 0);
+                        DataReceived?.Invoke(this, new DataReceivedEventArgs(data, new string(chars)));
                     }
                 }
                 catch (Exception ex) when (ex is not OperationCanceledException)

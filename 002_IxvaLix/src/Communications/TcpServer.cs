@@ -95,7 +95,9 @@ namespace IxvaLix.Communications
 
         public async Task StopAsync(CancellationToken cancellationToken = default)
         {
-            if (!IsRunning)
+            // Checks the source and not IsRunning, so a server whose caller's token was cancelled
+            // still releases its listener.
+            if (_cts is null)
                 return;
 
             // The token is cancelled before the listener stops, so the pending accept ends with
@@ -364,11 +366,13 @@ namespace IxvaLix.Communications
             /// <summary>
             /// Each read yields up to 4096 bytes and raises one DataReceived. TCP keeps no message
             /// boundaries, so a 10000-byte message arrives in at least three events, and small
-            /// messages may arrive merged. Each chunk is decoded to text on its own.
+            /// messages may arrive merged. One decoder serves the connection, so a character split
+            /// across two reads comes whole in the second chunk's text.
             /// </summary>
             public async Task StartReceiveLoopAsync(CancellationToken cancellationToken)
             {
                 var buffer = new byte[4096];
+                var decoder = _encoding.GetDecoder();
 
                 try
                 {
@@ -385,7 +389,9 @@ namespace IxvaLix.Communications
                         // copy of exactly the bytes read.
                         var data = new byte[read];
                         Buffer.BlockCopy(buffer, 0, data, 0, read);
-                        DataReceived?.Invoke(this, new DataReceivedEventArgs(data, _encoding.GetString(data)));
+                        var chars = new char[decoder.GetCharCount(data, 0, read)];
+                        decoder.GetChars(data, 0, read, chars, 0);
+                        DataReceived?.Invoke(this, new DataReceivedEventArgs(data, new string(chars)));
                     }
                 }
                 catch (Exception ex) when (ex is not OperationCanceledException)

@@ -191,15 +191,18 @@ public partial class GalleryControl : UserControl
 
     public ICommand ItemClickCommand { get; }
 
+    static GalleryControl()
+    {
+        ItemsProperty.Changed.AddClassHandler<GalleryControl>((x, _) => x.UpdatePaging());
+        RowsProperty.Changed.AddClassHandler<GalleryControl>((x, _) => x.UpdatePaging());
+        ColumnsProperty.Changed.AddClassHandler<GalleryControl>((x, _) => x.UpdatePaging());
+    }
+
     public GalleryControl()
     {
         InitializeComponent();
         DataContext = this;
         ItemClickCommand = new DelegateCommand(OnItemClickCommand);
-
-        ItemsProperty.Changed.AddClassHandler<GalleryControl>((x, _) => x.UpdatePaging());
-        RowsProperty.Changed.AddClassHandler<GalleryControl>((x, _) => x.UpdatePaging());
-        ColumnsProperty.Changed.AddClassHandler<GalleryControl>((x, _) => x.UpdatePaging());
     }
 
     private void OnItemClickCommand(object? parameter)
@@ -218,6 +221,7 @@ public partial class GalleryControl : UserControl
                 foreach (var it in items)
                     it.IsSelected = false;
             }
+            item.IsSelected = true;
         }
 
         ItemClick?.Invoke(this, new GalleryItemClickEventArgs(item));

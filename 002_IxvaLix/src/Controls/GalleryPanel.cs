@@ -48,15 +48,24 @@ public class GalleryPanel : Panel
             ? (availableSize.Height - spacing * (rows + 1)) / rows
             : 0;
 
-        if (double.IsNaN(cellWidth) || double.IsInfinity(cellWidth)) cellWidth = 0;
-        if (double.IsNaN(cellHeight) || double.IsInfinity(cellHeight)) cellHeight = 0;
+        // An unbounded side stays unbounded for the children, so they tell the size they need.
+        if (double.IsNaN(cellWidth)) cellWidth = 0;
+        if (double.IsNaN(cellHeight)) cellHeight = 0;
 
         var cellSize = new Size(Math.Max(0, cellWidth), Math.Max(0, cellHeight));
+        double width = 0, height = 0;
 
         foreach (var child in Children)
+        {
             child.Measure(cellSize);
+            width = Math.Max(width, child.DesiredSize.Width);
+            height = Math.Max(height, child.DesiredSize.Height);
+        }
 
-        return availableSize;
+        // An unbounded side (in a stack panel or scroll viewer) takes the largest child for each cell.
+        return new Size(
+            double.IsInfinity(availableSize.Width) ? width * cols + spacing * (cols + 1) : availableSize.Width,
+            double.IsInfinity(availableSize.Height) ? height * rows + spacing * (rows + 1) : availableSize.Height);
     }
 
     protected override Size ArrangeOverride(Size finalSize)

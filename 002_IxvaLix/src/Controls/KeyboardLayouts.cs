@@ -192,7 +192,7 @@ namespace IxvaLix.Controls
             try
             {
                 var assetUri = new Uri("avares://IxvaLix/Assets/" + name);
-                var stream = AssetLoader.Open(assetUri);
+                using var stream = AssetLoader.Open(assetUri);
                 return new Bitmap(stream);
             }
             catch (Exception ex)

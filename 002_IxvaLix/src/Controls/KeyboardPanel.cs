@@ -58,8 +58,10 @@ namespace IxvaLix.Controls
             double cellWidth = columns > 0 ? (availableSize.Width - spacing * (columns + 1)) / columns : 0;
             double cellHeight = rows > 0 ? (availableSize.Height - spacing * (rows + 1)) / rows : 0;
             
-            if (double.IsNaN(cellWidth) || double.IsInfinity(cellWidth)) cellWidth = 0;
-            if (double.IsNaN(cellHeight) || double.IsInfinity(cellHeight)) cellHeight = 0;
+            // An unbounded side stays unbounded for the children, so they tell the size they need.
+            if (double.IsNaN(cellWidth)) cellWidth = 0;
+            if (double.IsNaN(cellHeight)) cellHeight = 0;
+            double width = 0, height = 0;
 
             foreach (Control child in Children)
             {
@@ -82,9 +84,14 @@ namespace IxvaLix.Controls
                 if (h < 0) h = 0;
 
                 child.Measure(new Size(w, h));
+                width = Math.Max(width, (child.DesiredSize.Width - spacing * (colSpan - 1)) / colSpan);
+                height = Math.Max(height, (child.DesiredSize.Height - spacing * (rowSpan - 1)) / rowSpan);
             }
 
-            return availableSize;
+            // An unbounded side (in a stack panel or scroll viewer) takes the largest child for each cell.
+            return new Size(
+                double.IsInfinity(availableSize.Width) ? width * columns + spacing * (columns + 1) : availableSize.Width,
+                double.IsInfinity(availableSize.Height) ? height * rows + spacing * (rows + 1) : availableSize.Height);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
