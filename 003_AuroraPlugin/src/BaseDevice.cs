@@ -317,6 +317,7 @@ namespace AuroraPlugin
     private async Task SerialReceiveLoopAsync(CancellationToken cancellationToken)
     {
       byte[] buffer = new byte[4096];
+      var decoder = _encoding.GetDecoder();
 
       try
       {
@@ -331,7 +332,9 @@ namespace AuroraPlugin
 
           var slice = new byte[bytesRead];
           Buffer.BlockCopy(buffer, 0, slice, 0, bytesRead);
-          string text = _encoding.GetString(slice, 0, bytesRead);
+          var chars = new char[decoder.GetCharCount(slice, 0, bytesRead)];
+          decoder.GetChars(slice, 0, bytesRead, chars, 0);
+          string text = new string(chars);
 
           HandleUpstreamData(slice, text);
         }
