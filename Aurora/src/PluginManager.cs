@@ -236,13 +236,13 @@ public sealed class PluginManager : IPluginManager
     {
         // Relative path, resolved against the current working directory as in
         // LoadDeviceDefinitions.
-        SaveDeviceDefintisions("Devices.json");
+        SaveDeviceDefinitions("Devices.json");
     }
 
     /// <summary>
     /// Saves device definitions to the specified file.
     /// </summary>
-    public void SaveDeviceDefintisions(string filename)
+    public void SaveDeviceDefinitions(string filename)
     {
         if (string.IsNullOrWhiteSpace(filename))
         {

@@ -35,7 +35,7 @@ namespace AuroraPlugin
         List<Assembly> Plugins { get; }
 
         void SaveDeviceDefinitions();
-        void SaveDeviceDefintisions(string filename);
+        void SaveDeviceDefinitions(string filename);
         void SaveDeviceDefinitions(Stream stream);
 
         IProcessController SelectedController { get; set; }
