@@ -275,7 +275,7 @@ public sealed class PluginManager : IPluginManager
     /// <summary>
     /// Creates a running device instance from a persisted <see cref="DeviceDefinition"/>.
     /// </summary>
-    public IDevice LoadDevice(DeviceDefinition def, IHostInterface _host)
+    public IDevice LoadDevice(DeviceDefinition def, IHostInterface host)
     {
         ArgumentNullException.ThrowIfNull(def);
 
@@ -312,7 +312,7 @@ public sealed class PluginManager : IPluginManager
         }
 
         // Exceptions from the device constructor propagate, and the device is not added.
-        var device = (IDevice)ctor.Invoke([_host]);
+        var device = (IDevice)ctor.Invoke([host]);
 
         // Propagate the persisted identity into the freshly created instance.
         def.ApplyTo(device);
@@ -326,7 +326,7 @@ public sealed class PluginManager : IPluginManager
     /// Loads a running instance of every device described in
     /// <see cref="DeviceDefinitions"/>.
     /// </summary>
-    public void LoadAllDevices(IHostInterface _host)
+    public void LoadAllDevices(IHostInterface host)
     {
         // The old instances are stopped and unloaded, and every definition then gets a fresh
         // instance. Two definitions with the same InstanceId still meet: with equal TypeIds the
@@ -339,7 +339,7 @@ public sealed class PluginManager : IPluginManager
             {
                 // Any failure, whether an unknown type, a missing constructor or a throwing
                 // constructor, is logged and the next definition is still tried.
-                LoadDevice(def, _host);
+                LoadDevice(def, host);
             }
             catch (Exception ex)
             {

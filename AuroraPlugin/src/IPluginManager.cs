@@ -24,8 +24,8 @@ namespace AuroraPlugin
         IDevice GetDeviceById(Guid instanceId);
         IDevice GetDeviceTypeById(Guid typeId);
         IEnumerable<IDevice> GetDevicesByName(string name);
-        IDevice LoadDevice(DeviceDefinition def, IHostInterface _host);
-        void LoadAllDevices(IHostInterface _host);
+        IDevice LoadDevice(DeviceDefinition def, IHostInterface host);
+        void LoadAllDevices(IHostInterface host);
 
         void LoadDeviceDefinitions();
         void LoadDeviceDefinitions(string filename);
