@@ -43,7 +43,7 @@ public partial class MainView : UserControl, IHostInterface
 
         AppSettings = AuroraJson.Load<AuroraSettings>(SettingsFile);
 
-        _pluginManager.AddAdminItem(typeof(ContollerSelector));
+        _pluginManager.AddAdminItem(typeof(ControllerSelector));
         _pluginManager.AddAdminItem(typeof(WeightDisplayEnableItem));
         _pluginManager.LoadPlugins(AppContext.BaseDirectory, this);
         _pluginManager.LoadDeviceDefinitions();

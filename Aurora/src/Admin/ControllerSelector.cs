@@ -7,7 +7,7 @@ namespace Aurora.Admin
     /**
      * The select controller item.
      */
-    public class ContollerSelector : IAdminItem
+    public class ControllerSelector : IAdminItem
     {
         /**
          * The hosting controller.
