@@ -166,8 +166,7 @@ public partial class KeyboardView : BaseView
     {
         if (result == PageResult.OK)
         {
-            var value = Entry;
-            OnComplete(result, value);
+            OnComplete(result, Entry);
         }
         else
         {

@@ -155,8 +155,7 @@ public partial class MenuView : BaseView
 
     private void MenuGallery_ItemClick(object? sender, GalleryItemClickEventArgs e)
     {
-        var item = e.Item;
-        OnComplete(PageResult.Ok, result: item);
+        OnComplete(PageResult.Ok, result: e.Item);
     }
 
     private void MenuKeyboard_KeyPressed(object? sender, CustomKeyboardControl.KeyboardKeyEventArgs e)

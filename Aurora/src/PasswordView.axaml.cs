@@ -128,8 +128,7 @@ public partial class PasswordView : BaseView
     {
         if (result == PageResult.Accept)
         {
-            var pwd = _password;
-            OnComplete(result, pwd);
+            OnComplete(result, _password);
         }
         else
         {

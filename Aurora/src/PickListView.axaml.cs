@@ -273,8 +273,7 @@ public partial class PickListView : BaseView
     {
         if (result == PageResult.OK)
         {
-            string selected = Entry;
-            OnComplete(result, selected);
+            OnComplete(result, Entry);
         }
         else
         {
