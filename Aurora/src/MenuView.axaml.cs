@@ -62,9 +62,9 @@ public partial class MenuView : BaseView
         MenuGallery.ItemClick += MenuGallery_ItemClick;
         LogoButton.PasswordRequested += LogoButton_PasswordRequested;
 
-        var k = this.FindControl<CustomKeyboardControl>("MenuKeyboard");
-        if (k is not null)
-            k.KeyPressed += MenuKeyboard_KeyPressed;
+        var keyboard = this.FindControl<CustomKeyboardControl>("MenuKeyboard");
+        if (keyboard is not null)
+            keyboard.KeyPressed += MenuKeyboard_KeyPressed;
 
         WeightViewer.KeyClicked += WeightViewer_KeyClicked;
         SetupWeightViewerKeys();
@@ -204,26 +204,26 @@ public partial class MenuView : BaseView
 
     private void ShowKeyboard(int count)
     {
-        var k = this.FindControl<CustomKeyboardControl>("MenuKeyboard");
-        if (k is null)
+        var keyboard = this.FindControl<CustomKeyboardControl>("MenuKeyboard");
+        if (keyboard is null)
         {
             ShowGallery(count);
             return;
         }
 
-        k.IsVisible = true;
+        keyboard.IsVisible = true;
 
         var (rows, cols, keys) = BuildKeyboardLayout(MenuItems);
-        k.Rows = rows;
-        k.Columns = cols;
-        k.Keys = keys;
+        keyboard.Rows = rows;
+        keyboard.Columns = cols;
+        keyboard.Keys = keys;
     }
 
     private void HideKeyboard()
     {
-        var k = this.FindControl<CustomKeyboardControl>("MenuKeyboard");
-        if (k is not null)
-            k.IsVisible = false;
+        var keyboard = this.FindControl<CustomKeyboardControl>("MenuKeyboard");
+        if (keyboard is not null)
+            keyboard.IsVisible = false;
     }
 
     private static (int rows, int cols) ComputeGalleryGrid(int count)

@@ -239,10 +239,10 @@ public partial class PickListView : BaseView
         {
             case KeyboardSpecialKeys.None:
             {
-                string s = key.KeyStrokes ?? key.Caption;
-                if (!string.IsNullOrEmpty(s))
+                string strokes = key.KeyStrokes ?? key.Caption;
+                if (!string.IsNullOrEmpty(strokes))
                 {
-                    foreach (var ch in s)
+                    foreach (var ch in strokes)
                     {
                         if (Entry.Length >= MaxLength) break;
                         Entry += ch;
