@@ -18,7 +18,7 @@ public partial class MenuView : BaseView
 
     private const string ScaleKeyId = "SelectScale";
     private IScaleDevice? _scaleDevice;
-    private global::Avalonia.Threading.DispatcherTimer? _pollTimer;
+    private Avalonia.Threading.DispatcherTimer? _pollTimer;
     private bool _showWeightViewer = true;
 
     /// <summary>Gets the menu items to display.</summary>
@@ -99,13 +99,13 @@ public partial class MenuView : BaseView
             ScaleSelectionRequested?.Invoke(this, EventArgs.Empty);
     }
 
-    private static global::Avalonia.Media.IImage? LoadBalanceIcon()
+    private static Avalonia.Media.IImage? LoadBalanceIcon()
     {
         try
         {
-            var source = global::Avalonia.Svg.Skia.SvgSource.Load(
+            var source = Avalonia.Svg.Skia.SvgSource.Load(
                 "avares://IxvaLix/Assets/balance.svg");
-            return new global::Avalonia.Svg.Skia.SvgImage { Source = source };
+            return new Avalonia.Svg.Skia.SvgImage { Source = source };
         }
         catch (Exception ex)
         {
@@ -124,7 +124,7 @@ public partial class MenuView : BaseView
     private void StartScalePolling()
     {
         if (_pollTimer is not null) return;
-        _pollTimer = new global::Avalonia.Threading.DispatcherTimer
+        _pollTimer = new Avalonia.Threading.DispatcherTimer
         {
             Interval = TimeSpan.FromMilliseconds(250)
         };
