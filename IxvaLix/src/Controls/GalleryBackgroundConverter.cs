@@ -12,14 +12,14 @@ public sealed class GalleryBackgroundConverter : IMultiValueConverter
 
     public object Convert(IList<object> values, Type targetType, object? parameter, CultureInfo culture)
     {
-        var smallBg = values.Count > 0 ? values[0] as IBrush : null;
+        var itemBg = values.Count > 0 ? values[0] as IBrush : null;
         var isSelected = values.Count > 1 && values[1] is bool b && b;
-        var listSelected = values.Count > 2 ? values[2] as IBrush : null;
-        var smallSelected = values.Count > 3 ? values[3] as IBrush : null;
+        var galleryBg = values.Count > 2 ? values[2] as IBrush : null;
+        var selectedBg = values.Count > 3 ? values[3] as IBrush : null;
 
-        if (isSelected && smallSelected is not null)
-            return smallSelected;
+        if (isSelected && selectedBg is not null)
+            return selectedBg;
 
-        return smallBg ?? listSelected ?? Brushes.White;
+        return itemBg ?? galleryBg ?? Brushes.White;
     }
 }
