@@ -97,10 +97,6 @@ public partial class CalendarControl : UserControl {
 
         DaysHost.Children.Clear();
 
-        var normalBrush = new SolidColorBrush(Color.Parse("#DDEEFF"));
-        var todayBrush = new SolidColorBrush(Color.Parse("#FFF9CC"));
-        var selectedBrush = new SolidColorBrush(Color.Parse("#CCFFCC"));
-
         if (_mode == CalendarMode.Days) {
             DaysHost.Rows = 6;
             DaysHost.Columns = 7;
@@ -133,13 +129,13 @@ public partial class CalendarControl : UserControl {
                     };
 
                     dayButton.Classes.Add("calendar-button");
-                    dayButton.Background = normalBrush;
+                    dayButton.Background = DayBrush;
 
                     if (cellDate.Date == DateTime.Today)
-                        dayButton.Background = todayBrush;
+                        dayButton.Background = TodayBrush;
 
                     if (Date != null && Date.Value.Date == cellDate.Date) {
-                        dayButton.Background = selectedBrush;
+                        dayButton.Background = SelectedBrush;
                         dayButton.FontWeight = FontWeight.Bold;
                     }
 
@@ -176,10 +172,10 @@ public partial class CalendarControl : UserControl {
                 };
 
                 monthButton.Classes.Add("calendar-button");
-                monthButton.Background = normalBrush;
+                monthButton.Background = DayBrush;
 
                 if (Date != null && Date.Value.Year == cellDate.Year && Date.Value.Month == cellDate.Month) {
-                    monthButton.Background = selectedBrush;
+                    monthButton.Background = SelectedBrush;
                     monthButton.FontWeight = FontWeight.Bold;
                 }
 
