@@ -80,7 +80,6 @@ namespace IxvaLix.Communications
                     Error?.Invoke(this, new TcpErrorEventArgs(ex));
                     throw;
                 }
-                return;
             });
         }
 

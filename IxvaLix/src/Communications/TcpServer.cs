@@ -102,7 +102,7 @@ namespace IxvaLix.Communications
 
             // The token is cancelled before the listener stops, so the pending accept ends with
             // cancellation, which the accept loop does not report as an error.
-            _cts!.Cancel();
+            _cts.Cancel();
             _listener?.Stop();
 
             if (_acceptLoopTask is not null)
