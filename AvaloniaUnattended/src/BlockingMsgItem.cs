@@ -30,14 +30,14 @@ public class BlockingMsgItem : IAdminItem
             if (host?.PluginManager.SelectedController is not IUnattendedController controller)
                 return;
 
-            var _localSettings = controller.LocalSettings;
-            PageCompletedEventArgs result = await host.ShowKeyboardAsync("Message", _localSettings.BlockingMessage, KeyboardType.Default);
+            var localSettings = controller.LocalSettings;
+            PageCompletedEventArgs result = await host.ShowKeyboardAsync("Message", localSettings.BlockingMessage, KeyboardType.Default);
 
             if (result.Result == PageResult.Ok)
             {
-                if (result.Data is string)
+                if (result.Data is string message)
                 {
-                    _localSettings.BlockingMessage = result.Data as string;
+                    localSettings.BlockingMessage = message;
                     host.PluginManager.SelectedController.SaveSettings();
                 }
             }

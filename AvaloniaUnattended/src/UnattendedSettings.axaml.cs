@@ -35,13 +35,13 @@ namespace AvaloniaUnattended
             if (Host?.PluginManager.SelectedController is not IUnattendedController ctrl)
                 return;
 
-            var ls = ctrl.LocalSettings;
+            var localSettings = ctrl.LocalSettings;
             DataContext = new UnattendedSettingsViewModel
             {
-                Host = ls.Host ?? "localhost",
-                Port = ls.Port,
-                StationName = ls.StationName ?? "Default",
-                DynamicThreshold = ls.DynamicThreshold,
+                Host = localSettings.Host ?? "localhost",
+                Port = localSettings.Port,
+                StationName = localSettings.StationName ?? "Default",
+                DynamicThreshold = localSettings.DynamicThreshold,
             };
         }
 
