@@ -47,7 +47,7 @@ namespace ScalesModule
                 Motion = (statusBits & 0x02) != 0x02;
                 IsStable = !Motion;
 
-                if (((byte)data[25] & 0x04) == 0x04) Status = ScaleState.Error;
+                if ((statusBits & 0x04) == 0x04) Status = ScaleState.Error;
             }
             catch (Exception ex)
             {
