@@ -43,8 +43,7 @@ namespace ScalesModule
                 if (motionChar != ' ' && motionChar != 'Z' && motionChar != 'M' && motionChar != 'U' && motionChar != 'O') return;
 
                 // Parse Weight first, so a frame that fails it changes nothing
-                string cleanWeight = weightStr.Trim();
-                decimal parsedWeight = decimal.Parse(cleanWeight, CultureInfo.InvariantCulture);
+                decimal parsedWeight = decimal.Parse(weightStr.Trim(), CultureInfo.InvariantCulture);
                 
                 if (signChar == '-') parsedWeight = -parsedWeight;
 

@@ -65,11 +65,8 @@ public class AddScale : IAdminItem
         }
 
         settings.Vm.ApplyChanges();
-        _ = settings.Vm.Device;
 
-        var d = definition;
-
-        host.PluginManager.DeviceDefinitions.Add(d);
+        host.PluginManager.DeviceDefinitions.Add(definition);
         host.PluginManager.SaveDeviceDefinitions();
     }
 }
